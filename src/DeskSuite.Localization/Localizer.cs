@@ -93,7 +93,7 @@ public sealed class Localizer : INotifyPropertyChanged
 			table[key] = value;
 		}
 
-		var name = table.TryGetValue(LanguageNameKey, out var n) && !string.IsNullOrWhiteSpace(n) ? n : code;
+		var name = table.TryGetValue(LanguageNameKey, out var nativeName) && !string.IsNullOrWhiteSpace(nativeName) ? nativeName : code;
 		_languages.RemoveAll(l => l.Code == code);
 		_languages.Add(new LanguageInfo(code, name));
 		_languages.Sort((a, b) => a.Code == FallbackLanguage ? -1
